@@ -288,7 +288,7 @@ namespace PPCC
                                 string newDir = tv.SelectedNode.Parent.FullPath + _PathSeparator + t.Name;
                                 if(Directory.Exists(FormatPath(newDir)) == false)
                                 {
-                                    Directory.Move(FormatPath(tv.SelectedNode.FullPath),newDir);
+                                    Directory.Move(FormatPath(tv.SelectedNode.FullPath),FormatPath(newDir));
                                     tv.SelectedNode.Text = t.Name;
                                     txtFileName.Text = tv.SelectedNode.Text;
                                 }
@@ -344,7 +344,7 @@ namespace PPCC
 		{
 			try
 			{
-				if(File.Exists(tv.SelectedNode.FullPath) == true)
+				if(File.Exists(FormatPath(tv.SelectedNode.FullPath)) == true)
 				{
 					if(MessageBox.Show("Delete File: \n" + tv.SelectedNode.Text + "?","Confirm Delete",MessageBoxButtons.OKCancel,MessageBoxIcon.Warning,MessageBoxDefaultButton.Button1) == DialogResult.OK)
 					{
@@ -355,7 +355,7 @@ namespace PPCC
 						}
 					}
 				}
-				else if(Directory.Exists(tv.SelectedNode.FullPath) == true)
+				else if(Directory.Exists(FormatPath(tv.SelectedNode.FullPath)) == true)
 				{
 					if(MessageBox.Show("Delete Folder: \n" + tv.SelectedNode.Text + " and contents?","Confirm Delete",MessageBoxButtons.OKCancel,MessageBoxIcon.Warning,MessageBoxDefaultButton.Button1) == DialogResult.OK)
 					{
@@ -487,12 +487,12 @@ namespace PPCC
 				tv.SelectedNode.Nodes.Add(newNode);
 				if(File.Exists(_SourceToBeCopied) == true)
 				{
-					AddFiles(new DirectoryInfo(newNode.Parent.FullPath),newNode.Parent);
+					AddFiles(new DirectoryInfo(FormatPath(newNode.Parent.FullPath)),newNode.Parent);
 				}
 				else
 				{
-					AddDirectories(new DirectoryInfo(newNode.Parent.FullPath),newNode.Parent);
-					AddFiles(new DirectoryInfo(newNode.FullPath),newNode);
+					AddDirectories(new DirectoryInfo(FormatPath(newNode.Parent.FullPath)),newNode.Parent);
+					AddFiles(new DirectoryInfo(FormatPath(newNode.FullPath)),newNode);
 				}
 			}
 			// A cut is carried out as copy-then-delete, so the move also works across different
