@@ -11,14 +11,14 @@ using Xunit;
 namespace PPCC.Tests
 {
 	/// <summary>
-	/// Drives the control hosted in a shown Form over a fresh folder under /tmp:
+	/// Drives the control hosted in the example's shown Form over a fresh folder under /tmp:
 	/// dir/a/b/deep.txt, dir/a/one.txt, dir/c/, dir/two.log. A timer answers every modal form
 	/// with Answer and records what it said.
 	/// </summary>
 	public class ExplorerTests : IDisposable
 	{
 		private string dir = "/tmp/ppcc-" + Guid.NewGuid().ToString("N");
-		private Form host = new Form();
+		private Form host;
 		private Timer timer = new Timer();
 		private HashSet<Form> answered = new HashSet<Form>();
 		private List<string> said = new List<string>();
@@ -44,9 +44,9 @@ namespace PPCC.Tests
 				}
 			};
 			timer.Start();
-			explorer = new Explorer();
-			host.Controls.Add(explorer);
+			host = new Example();
 			host.Show();
+			explorer = host.Controls.OfType<Explorer>().Single();
 			tv = explorer.Controls.OfType<TreeView>().Single();
 		}
 
