@@ -284,8 +284,8 @@ namespace PPCC
                             if(t.Name.Length > 0)
                             {
                                 // The new folder name is built next to the old one under the same
-                                // parent node.
-                                string newDir = tv.SelectedNode.Parent.FullPath + _PathSeparator + t.Name;
+                                // parent node, or under the root for a top-level folder.
+                                string newDir = (tv.SelectedNode.Parent == null ? "" : tv.SelectedNode.Parent.FullPath) + _PathSeparator + t.Name;
                                 if(Directory.Exists(FormatPath(newDir)) == false)
                                 {
                                     Directory.Move(FormatPath(tv.SelectedNode.FullPath),FormatPath(newDir));
@@ -391,7 +391,7 @@ namespace PPCC
 					{
 						// When a file is selected, the new folder is created in that file's folder
 						// rather than below the file.
-						if(System.IO.File.Exists(FormatPath(tv.SelectedNode.FullPath)) == true)
+						if(tv.SelectedNode != null && System.IO.File.Exists(FormatPath(tv.SelectedNode.FullPath)) == true)
 						{
 							System.IO.Directory.CreateDirectory(FormatPath(tv.SelectedNode.Parent.FullPath + _PathSeparator + t.Name));
 							TreeNode newNode = new TreeNode(t.Name);
@@ -409,7 +409,7 @@ namespace PPCC
                                 System.IO.Directory.CreateDirectory(_PathSeparator + t.Name);
                             }
                             TreeNode newNode = new TreeNode(t.Name);
-							tv.SelectedNode.Nodes.Add(newNode);
+							(tv.SelectedNode != null ? tv.SelectedNode.Nodes : tv.Nodes).Add(newNode);
 							tv.SelectedNode = newNode;
 						}
 					}
@@ -427,6 +427,10 @@ namespace PPCC
 		/// </summary>
 		private void miCut_Click(object sender, System.EventArgs e)
 		{
+			if(tv.SelectedNode == null)
+			{
+				return;
+			}
 			_SourceToBeCopied = FormatPath(tv.SelectedNode.FullPath);
 			_Copy = false;
 			miPaste.Enabled = true;
@@ -435,6 +439,10 @@ namespace PPCC
 
 		private void miCopy_Click(object sender, System.EventArgs e)
 		{
+			if(tv.SelectedNode == null)
+			{
+				return;
+			}
 			_SourceToBeCopied = FormatPath(tv.SelectedNode.FullPath);
 			_Copy = true;
 			miPaste.Enabled = true;
@@ -447,69 +455,76 @@ namespace PPCC
 		/// </summary>
 		private void miPaste_Click(object sender, System.EventArgs e)
 		{
-			bool file=true;
-			string npath = GetUniqueFileFolderName(_SourceToBeCopied,FormatPath(tv.SelectedNode.FullPath));
-			// Checks for pasting a folder onto itself, which only applies when the source is a
-			// folder and no file exists at the target.
-			if(File.Exists(npath) == false && File.Exists(_SourceToBeCopied) == false)
+			try
 			{
-				if(_SourceToBeCopied.Equals(FormatPath(tv.SelectedNode.FullPath)) == true)
+				bool file=true;
+				string npath = GetUniqueFileFolderName(_SourceToBeCopied,FormatPath(tv.SelectedNode.FullPath));
+				// Checks for pasting a folder onto itself or anywhere below it, which only applies
+				// when the source is a folder and no file exists at the target.
+				if(File.Exists(npath) == false && File.Exists(_SourceToBeCopied) == false)
 				{
-					MessageBox.Show("Source and Destination are the same","Paste",MessageBoxButtons.OK,MessageBoxIcon.Warning,MessageBoxDefaultButton.Button1);
-					return;
+					if((FormatPath(tv.SelectedNode.FullPath) + _PathSeparator).StartsWith(_SourceToBeCopied + _PathSeparator) == true)
+					{
+						MessageBox.Show("Source and Destination are the same","Paste",MessageBoxButtons.OK,MessageBoxIcon.Warning,MessageBoxDefaultButton.Button1);
+						return;
+					}
 				}
-			}
-			if(File.Exists(_SourceToBeCopied) == true)
-				File.Copy(_SourceToBeCopied,npath,true);
-			else if(Directory.Exists(_SourceToBeCopied) == true)
-			{
-				CopyDirectory(_SourceToBeCopied,npath,true);
-				file = false;
-			}
-
-			TreeNode newNode = new TreeNode(Path.GetFileName(npath));
-			if(file == true)
-			{
-				newNode.ImageIndex = 2;
-				newNode.SelectedImageIndex = 2;
-			}
-			else
-			{
-				newNode.ImageIndex = 0;
-				newNode.SelectedImageIndex = 1;
-			}
-			if(File.Exists(FormatPath(tv.SelectedNode.FullPath)) == true)
-			{
-				tv.SelectedNode.Parent.Nodes.Add(newNode);
-			}
-			else
-			{
-				tv.SelectedNode.Nodes.Add(newNode);
 				if(File.Exists(_SourceToBeCopied) == true)
+					File.Copy(_SourceToBeCopied,npath,true);
+				else if(Directory.Exists(_SourceToBeCopied) == true)
 				{
-					AddFiles(new DirectoryInfo(FormatPath(newNode.Parent.FullPath)),newNode.Parent);
+					CopyDirectory(_SourceToBeCopied,npath,true);
+					file = false;
 				}
-				else
-				{
-					AddDirectories(new DirectoryInfo(FormatPath(newNode.Parent.FullPath)),newNode.Parent);
-					AddFiles(new DirectoryInfo(FormatPath(newNode.FullPath)),newNode);
-				}
-			}
-			// A cut is carried out as copy-then-delete, so the move also works across different
-			// storage volumes.
-			if(_Copy == false)
-			{
+
+				TreeNode newNode = new TreeNode(Path.GetFileName(npath));
 				if(file == true)
 				{
-					System.IO.File.Delete(_SourceToBeCopied);
+					newNode.ImageIndex = 2;
+					newNode.SelectedImageIndex = 2;
 				}
 				else
 				{
-					System.IO.Directory.Delete(_SourceToBeCopied,true);
+					newNode.ImageIndex = 0;
+					newNode.SelectedImageIndex = 1;
 				}
+				if(File.Exists(FormatPath(tv.SelectedNode.FullPath)) == true)
+				{
+					tv.SelectedNode.Parent.Nodes.Add(newNode);
+				}
+				else
+				{
+					tv.SelectedNode.Nodes.Add(newNode);
+					if(File.Exists(_SourceToBeCopied) == true)
+					{
+						AddFiles(new DirectoryInfo(FormatPath(newNode.Parent.FullPath)),newNode.Parent);
+					}
+					else
+					{
+						AddDirectories(new DirectoryInfo(FormatPath(newNode.Parent.FullPath)),newNode.Parent);
+						AddFiles(new DirectoryInfo(FormatPath(newNode.FullPath)),newNode);
+					}
+				}
+				// A cut is carried out as copy-then-delete, so the move also works across different
+				// storage volumes.
+				if(_Copy == false)
+				{
+					if(file == true)
+					{
+						System.IO.File.Delete(_SourceToBeCopied);
+					}
+					else
+					{
+						System.IO.Directory.Delete(_SourceToBeCopied,true);
+					}
+				}
+				miPaste.Enabled = false;
+				return;
 			}
-			miPaste.Enabled = false;
-			return;
+			catch(Exception)
+			{
+				MessageBox.Show("Unable to paste","Paste");
+			}
 		}
 		#endregion
 
@@ -573,6 +588,10 @@ namespace PPCC
 
         private void miProperties_Click(object sender, System.EventArgs e)
         {
+			if(tv.SelectedNode == null)
+			{
+				return;
+			}
 			FilePropertiesDialog fp = new FilePropertiesDialog(FormatPath(tv.SelectedNode.FullPath));
 			fp.ShowDialog();
         }
@@ -848,8 +867,8 @@ namespace PPCC
 		/// <summary>
 		/// Clears the attributes of every file under DirectoryPath so the folder can then be
 		/// deleted. If ShowWarnings is true, the user must confirm each file whose attributes are
-		/// not exactly Normal or Archive. Returns false if the user cancels or an error occurs. A
-		/// cancel inside a subfolder does not stop the parent loop.
+		/// not exactly Normal or Archive. Returns false if the user cancels or an error occurs,
+		/// also inside a subfolder.
 		/// </summary>
 		private bool RecurseSetFileAttributesNormal(string DirectoryPath,bool ShowWarnings)
 		{
@@ -892,7 +911,10 @@ namespace PPCC
 				DirectoryInfo[] ds = d.GetDirectories();
 				foreach(DirectoryInfo dst in ds)
 				{
-					RecurseSetFileAttributesNormal(FormatPath(dst.FullName),ShowWarnings);
+					if(RecurseSetFileAttributesNormal(FormatPath(dst.FullName),ShowWarnings) == false)
+					{
+						return false;
+					}
 				}
 			}
 				

@@ -76,9 +76,11 @@ namespace PPCC.Tests
 			return n.Nodes.Cast<TreeNode>().Select(t => t.Text).ToArray();
 		}
 
+		/// <summary>Clicks the menu item on the node of path, or on the selection as it is where path is null.</summary>
 		private void Click(string item, string path, Func<Form, DialogResult> answer = null)
 		{
-			tv.SelectedNode = Node(path);
+			if(path != null)
+				tv.SelectedNode = Node(path);
 			Answer = answer ?? Answer;
 			tv.ContextMenu.MenuItems.Cast<MenuItem>().Single(m => m.Text == item).PerformClick();
 		}
@@ -169,35 +171,44 @@ namespace PPCC.Tests
 		public void CutMovesAFolderWithItsContents()
 		{
 			Click("Cut", "/a");
+			tv.SelectedNode = null;
+			Click("Paste", null, f => DialogResult.OK);
+			Click("Cut", null);
+			Click("Copy", null);
 			Click("Paste", "/c");
 			Assert.True(File.Exists(dir + "/c/a/b/deep.txt"));
 			Assert.False(Directory.Exists(dir + "/a"));
 			Assert.Equal(new[] { "c", "two.log" }, Texts(Node()));
 			Assert.Equal(new[] { "one.txt" }, Texts(Node("/c/a")).Where(t => t.EndsWith(".txt")));
-			Assert.Empty(said);
+			Assert.Equal(new[] { "Paste: Unable to paste" }, said);
 		}
 
 		[Fact]
-		public void PastingAFolderOntoItselfIsRefused()
+		public void PastingAFolderOntoItselfOrBelowIsRefused()
 		{
 			Click("Copy", "/c");
 			Click("Paste", "/c", f => DialogResult.OK);
-			Assert.Equal(new[] { "Paste: Source and Destination are the same" }, said);
+			Click("Copy", "/a");
+			Click("Paste", "/a/b");
+			Assert.Equal(new[] { "Paste: Source and Destination are the same", "Paste: Source and Destination are the same" }, said);
 			Assert.Empty(Directory.GetFileSystemEntries(dir + "/c"));
+			Assert.Equal(new[] { "deep.txt" }, Directory.GetFileSystemEntries(dir + "/a/b").Select(Path.GetFileName));
 		}
 
 		[Fact]
 		public void DeleteRemovesAfterConfirmingAndAsksAgainForAReadOnlyFile()
 		{
-			File.WriteAllText(dir + "/c/ro.txt", "");
-			File.SetAttributes(dir + "/c/ro.txt", FileAttributes.ReadOnly);
+			Directory.CreateDirectory(dir + "/c/e");
+			File.WriteAllText(dir + "/c/e/ro.txt", "");
+			File.SetAttributes(dir + "/c/e/ro.txt", FileAttributes.ReadOnly);
 			Click("Delete", "/two.log", f => said.Last().Contains("ReadOnly") ? DialogResult.Cancel : DialogResult.OK);
 			Click("Delete", "/a");
-			Click("Delete", "/c/ro.txt");
+			Click("Delete", "/c");
+			Click("Delete", "/c/e/ro.txt");
 			Assert.Equal(new[] { "c" }, Texts(Node()));
-			Assert.Equal(new[] { "c", "ro.txt" }, Directory.GetFileSystemEntries(dir).Concat(Directory.GetFiles(dir + "/c")).Select(Path.GetFileName));
-			Assert.Equal(4, said.Count);
-			Assert.StartsWith("Confirm Delete: ro.txt is a ReadOnly file", said[3]);
+			Assert.Equal(new[] { "c", "ro.txt" }, Directory.GetFileSystemEntries(dir).Concat(Directory.GetFiles(dir + "/c/e")).Select(Path.GetFileName));
+			Assert.Equal(6, said.Count);
+			Assert.All(new[] { said[3], said[5] }, s => Assert.StartsWith("Confirm Delete: ro.txt is a ReadOnly file", s));
 		}
 
 		[Fact]
@@ -212,6 +223,9 @@ namespace PPCC.Tests
 			Assert.Equal("Error Renaming: This folder already exists?", said.Last());
 			Assert.True(Directory.Exists(dir + "/a"));
 			Assert.Equal(new[] { "a", "d", "two.log" }, Texts(Node()));
+			tv.SelectedNode = Node().Parent;
+			Click("Rename", null, f => Type(f, tv.Nodes.Cast<TreeNode>().First(t => t.Text != "tmp").Text));
+			Assert.Equal("Error Renaming: This folder already exists?", said.Last());
 		}
 
 		[Fact]
@@ -231,6 +245,10 @@ namespace PPCC.Tests
 		{
 			Click("Properties", "/two.log", f => DialogResult.OK);
 			Assert.Contains("Size: 2 bytes", Assert.Single(said));
+			Click("Cut", "/two.log");
+			tv.SelectedNode = null;
+			Click("Properties", null);
+			Assert.Single(said);
 		}
 		#endregion
 	}
