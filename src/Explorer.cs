@@ -535,7 +535,7 @@ namespace PPCC
 		/// </summary>
 		private string FormatPath(string s)
 		{
-			if(s.StartsWith(_PathSeparator.ToString()) == false)
+			if(s.StartsWith(_PathSeparator) == false)
 			{
 				return _PathSeparator + s;
 			}
@@ -571,10 +571,10 @@ namespace PPCC
 							iconFile = "\\Windows\\" + iconFile;
 						}
 						iconIndex = System.Convert.ToInt32(iconPath.Substring(iconPath.IndexOf(',')+1,iconPath.Length-iconPath.IndexOf(',')-1));
-						IntPtr hIcon1 = IntPtr.Zero;
-						IntPtr res = ExtractIconEx(iconFile,iconIndex,0,ref hIcon1,1);
-						il.Images.Add(Icon.FromHandle(res));
-						return Icon.FromHandle(res);
+						IntPtr hIconSmall = IntPtr.Zero;
+						IntPtr hIcon = ExtractIconEx(iconFile,iconIndex,0,ref hIconSmall,1);
+						il.Images.Add(Icon.FromHandle(hIcon));
+						return Icon.FromHandle(hIcon);
 					}
 				}
 			}
@@ -711,7 +711,7 @@ namespace PPCC
 		{	
 			// Multi-select is on by default, which matches the designer enabling the tree check
 			// boxes.
-			_MultiSelect = !false;
+			_MultiSelect = true;
 			_ShowFiles = true;
 			_PathSeparator = Path.DirectorySeparatorChar.ToString();
 			_Filter = "*.*";
