@@ -92,7 +92,7 @@ namespace PPCC.Tests
 			return DialogResult.OK;
 		}
 
-		#region Tree jobs
+		#region Tree
 		[Fact]
 		public void ShowsRootFoldersSortedAndLoadsChildrenOnExpand()
 		{
@@ -152,7 +152,7 @@ namespace PPCC.Tests
 		}
 		#endregion
 
-		#region Context menu jobs
+		#region Context menu
 		[Fact]
 		public void CopyPastesIntoAFolderAndBesideItself()
 		{
